@@ -9,7 +9,7 @@ using UnityEngine.UI;
 namespace CardRemover
 {
     /// <summary>
-    /// Client-side UI: a "MОИ КАРТЫ" toggle shown only while the local player is picking a card,
+    /// Client-side UI: a "МОИ КАРТЫ" toggle shown only while the local player is picking a card,
     /// and a themed panel listing their cards. Clicking a card asks the host to remove it
     /// (see <see cref="CardRemoverNetwork"/>); the panel refreshes as the player's cards change.
     /// </summary>
