@@ -156,14 +156,13 @@ namespace CardRemover
             accentImage.color = new Color(0.42f, 0.72f, 1f, 1f);
             accentImage.raycastTarget = false;
 
-            TMP_Text label = CreateText(buttonGO.transform, "МОИ КАРТЫ", 30f, TextAlignmentOptions.Center, TextColor);
-            label.rectTransform.anchorMin = Vector2.zero;
-            label.rectTransform.anchorMax = Vector2.one;
-            label.rectTransform.offsetMin = new Vector2(18f, 0f);
-            label.rectTransform.offsetMax = new Vector2(-18f, 0f);
-            label.enableWordWrapping = false;
-            label.overflowMode = TextOverflowModes.Ellipsis;
-            buttonLabel = label;
+            buttonLabel = CreateText(buttonGO.transform, "МОИ КАРТЫ", 30f, TextAlignmentOptions.Center, TextColor);
+            buttonLabel.rectTransform.anchorMin = Vector2.zero;
+            buttonLabel.rectTransform.anchorMax = Vector2.one;
+            buttonLabel.rectTransform.offsetMin = new Vector2(18f, 0f);
+            buttonLabel.rectTransform.offsetMax = new Vector2(-18f, 0f);
+            buttonLabel.enableWordWrapping = false;
+            buttonLabel.overflowMode = TextOverflowModes.Ellipsis;
         }
 
         private void BuildPanel(Transform parent)
