@@ -744,7 +744,7 @@ namespace CardRemover
                 previewCamera.orthographicSize = Mathf.Max(worldSize.y * 0.5f, (worldSize.x * 0.5f) / aspect) * 1.03f;
                 previewCamera.clearFlags = CameraClearFlags.SolidColor;
                 previewCamera.backgroundColor = new Color(0f, 0f, 0f, 0f);
-                previewCamera.cullingMask = int.MinValue; // nothing but the card
+                previewCamera.cullingMask = 1 << PreviewLayerId; // nothing but the card
 
                 Camera gameCamera = GetGameCamera();
                 Vector3 forward = gameCamera != null ? gameCamera.transform.forward : Vector3.forward;
