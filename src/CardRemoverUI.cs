@@ -78,8 +78,8 @@ namespace CardRemover
             if (cardChoice.GetComponent<CardRemoverNetwork>() == null)
             {
                 cardChoice.gameObject.AddComponent<CardRemoverNetwork>();
-                PhotonView cardRemoverView = cardChoice.GetComponent<PhotonView>();
-                if (cardRemoverView != null) cardRemoverView.RefreshRpcMonoBehaviourCache();
+                PhotonView choiceView = cardChoice.GetComponent<PhotonView>();
+                if (choiceView != null) choiceView.RefreshRpcMonoBehaviourCache();
             }
 
             float now = Time.unscaledTime;
@@ -380,12 +380,12 @@ namespace CardRemover
                     GameObject card = spawnedCards[i];
                     if (card == null) continue;
                     PhotonView cardView = card.GetComponent<PhotonView>();
-                    PublicInt uo = card.GetComponent<PublicInt>();
-                    if (cardView == null || uo == null) continue;
+                    PublicInt upgradeOption = card.GetComponent<PublicInt>();
+                    if (cardView == null || upgradeOption == null) continue;
                     if (referenceViewID == 0)
                     {
                         referenceViewID = cardView.ViewID;
-                        referenceUpgradeOption = uo.theInt;
+                        referenceUpgradeOption = upgradeOption.theInt;
                     }
                     cardIds.Add(cardView.ViewID);
                 }
